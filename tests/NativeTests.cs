@@ -43,40 +43,38 @@ public class NativeTests
         Assert.Equal("blue block", Encoding.ASCII.GetString(data.objects[1].type_description).TrimEnd('\0'));
     }
 
-    static Process StartProgram()
+    // Runs the built program and reads its first lines; null stands for a line after its output ended.
+    static async Task<string[]> RunProgram(int count)
     {
         ProcessStartInfo info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "TestSDK_CS.dll"));
         info.RedirectStandardOutput = true;
-        return Process.Start(info);
+        using Process program = Process.Start(info);
+        try
+        {
+            string[] lines = new string[count];
+            for (int i = 0; i < count; i++)
+                lines[i] = await program.StandardOutput.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10));
+            return lines;
+        }
+        finally
+        {
+            program.Kill();
+        }
     }
 
     [Fact]
     public async Task ProgramPrintsEachFrameOrInitError()
     {
-        using (Process program = StartProgram())
-        {
-            Assert.Equal("Init error.", program.StandardOutput.ReadToEnd().Trim());
-            Assert.True(program.WaitForExit(10000));
-        }
+        Assert.Equal(new[] { "Init error.", null }, await RunProgram(2));
 
         using TcpListener listener = Serve(53607, Frame);
-        using Process running = StartProgram();
-        try
-        {
-            string[] lines = new string[4];
-            for (int i = 0; i < 4; i++)
-                lines[i] = await running.StandardOutput.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.Contains("tagId: 3,", lines[0]);
-            Assert.Contains("nY: 20.25", lines[0]);
-            Assert.Contains("tagId: 4,", lines[1]);
-            Assert.Contains("eyesid: 9,", lines[2]);
-            Assert.Contains("type_description: red cup \t", lines[2]);
-            Assert.Contains("nX: 70.00", lines[3]);
-        }
-        finally
-        {
-            running.Kill();
-        }
+        string[] lines = await RunProgram(4);
+        Assert.Contains("tagId: 3,", lines[0]);
+        Assert.Contains("nY: 20.25", lines[0]);
+        Assert.Contains("tagId: 4,", lines[1]);
+        Assert.Contains("eyesid: 9,", lines[2]);
+        Assert.Contains("type_description: red cup \t", lines[2]);
+        Assert.Contains("nX: 70.00", lines[3]);
     }
 
     [Fact]
