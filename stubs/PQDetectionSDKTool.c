@@ -84,7 +84,6 @@ static int parse_line(char *line, DetectionData *cur)
         {
             if (line[n] == ' ')
                 n++;
-            memset(o->type_description, 0, sizeof o->type_description);
             strncpy((char *)o->type_description, line + n, sizeof o->type_description - 1);
             cur->objectsCount++;
         }
@@ -117,7 +116,7 @@ static void *receive_frames(void *arg)
         memset(&cur, 0, sizeof cur);
     }
     free(line);
-    return arg;
+    return NULL;
 }
 
 int InitAndRun(const char *hostIP, unsigned short port, int callbackMode, PFOnDetected onDetected)
