@@ -82,7 +82,7 @@ public class PQDetectionSDKTool
         Encoding encAnsi = Encoding.ASCII;
         Encoding encUnicode = Encoding.Unicode;
         baUnicodes = encUnicode.GetBytes(hostIP);
-        m_baHostIP = Encoding.Convert(encUnicode, encAnsi, baUnicodes);
+        Encoding.Convert(encUnicode, encAnsi, baUnicodes).CopyTo(m_baHostIP, 0);
 
         // A ushort cannot exceed 65535, so only 0 fails here.
         if (port < 1 || port > 65535)
