@@ -77,11 +77,10 @@ public class PQDetectionSDKTool
         if (hostIP == null || hostIP.Length == 0)
             return 2;
 
-        byte[] baUnicodes = new byte[hostIP.Length * 2 + 2];
         m_baHostIP = new byte[hostIP.Length + 1];
         Encoding encAnsi = Encoding.ASCII;
         Encoding encUnicode = Encoding.Unicode;
-        baUnicodes = encUnicode.GetBytes(hostIP);
+        byte[] baUnicodes = encUnicode.GetBytes(hostIP);
         Encoding.Convert(encUnicode, encAnsi, baUnicodes).CopyTo(m_baHostIP, 0);
 
         // A ushort cannot exceed 65535, so only 0 fails here.
