@@ -40,9 +40,9 @@ public class PQDetectionSDKTool
     byte[] m_baHostIP = null;
     ushort m_port = 0;
 
-   public PQDetectionSDKTool()
-     {
-     }
+    public PQDetectionSDKTool()
+    {
+    }
 
     ~PQDetectionSDKTool()
     {
