@@ -20,7 +20,7 @@ public struct DetectionData
     // Objects Detection Result
 }
 
-// callback mode or deault  mode enumeration
+// callback mode or default mode enumeration
 public enum GET_DETECTION_DATA_MODE
 {
     DEFAULT_MODE = 0,  //SDK default mode.The user call ProcessDetectedData function to get result.

@@ -112,7 +112,7 @@ public class PQDetectionSDKTool
         return ProcessDetectedData(ref detectionData);
     }
 
-    // init detectionData struct 
+    // init objectDetail struct
     public void InitObjectDetail(ref ObjectDetail pObjectDetail)
     {
         // -1 marks id, status and type as unset.
